@@ -832,7 +832,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
 
     public DefinitionProvider ProviderType
     {
-      get { return DefinitionProvider.AbstractBinding; }
+      get { return DefinitionProvider.DefProvAbstractBindingApi; }
     }
   }
 }
