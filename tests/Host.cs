@@ -37,7 +37,7 @@ namespace AbstractBindingApi.Tests
       Speed = Body.Add(new Signal { Name = "Speed" });
       Frame = Body.Add(new PDU { Name = "Frame" });
       Tx = Speed.AddFEP(new FunctionalEndPoint { Name = "Tx", IsSourceFEP = true });
-      Rx = Speed.AddFEP(new FunctionalEndPoint { Name = "Rx" });
+      Rx = Speed.AddFEP(new FunctionalEndPoint { Name = "Rx", State = FEPState.FEP_STATE_SIMULATED });
       foreach (IFunctionBusObject o in new IFunctionBusObject[] { Body, Speed, Frame, Tx, Rx })
       {
         Paths.Add(o.Path, o);

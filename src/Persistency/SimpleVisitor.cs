@@ -218,7 +218,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
                                                             // every property is set.
                                                             co.Bindings.AddToAllBindings(coBinding);
                                                         },
-                                            Description = "Set state to simulated."
+                                            Description = "Add an abstract binding for all endpoint combinations."
                                         }
                                     }
                     });
