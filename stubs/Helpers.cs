@@ -104,15 +104,7 @@ namespace Vector.CANoe.FunctionBus.Persistency.Helpers
     public static IEnumerable<IValidationIssue> YieldIssuesForUnknownTags(this XElement element, IFBModelObject node,
       params string[] knownTags)
     {
-      if (element == null)
-      {
-        yield break;
-      }
-      foreach (XElement child in element.Elements().Where(child => !knownTags.Contains(child.Name.LocalName)))
-      {
-        yield return Issue(SeverityLevel.Warning, IssueType.UnknownElement,
-          $"{element.Name}: unknown element '{child.Name}' is ignored.", node);
-      }
+      return UnknownNames(element, node, element?.Elements().Select(child => child.Name), knownTags, "element");
     }
 
     /// <summary>
@@ -121,15 +113,14 @@ namespace Vector.CANoe.FunctionBus.Persistency.Helpers
     public static IEnumerable<IValidationIssue> YieldIssuesForUnknownAttributes(this XElement element, IFBModelObject node,
       params string[] knownAttributes)
     {
-      if (element == null)
-      {
-        yield break;
-      }
-      foreach (XAttribute attribute in element.Attributes().Where(attribute => !knownAttributes.Contains(attribute.Name.LocalName)))
-      {
-        yield return Issue(SeverityLevel.Warning, IssueType.UnknownElement,
-          $"{element.Name}: unknown attribute '{attribute.Name}' is ignored.", node);
-      }
+      return UnknownNames(element, node, element?.Attributes().Select(attribute => attribute.Name), knownAttributes, "attribute");
+    }
+
+    private static IEnumerable<IValidationIssue> UnknownNames(XElement element, IFBModelObject node, IEnumerable<XName> names,
+      string[] knownNames, string kind)
+    {
+      return (names ?? Enumerable.Empty<XName>()).Where(name => !knownNames.Contains(name.LocalName)).Select(name =>
+        Issue(SeverityLevel.Warning, IssueType.UnknownElement, $"{element.Name}: unknown {kind} '{name}' is ignored.", node));
     }
 
     /// <summary>
