@@ -89,8 +89,7 @@ namespace Vector.CANoe.FunctionBus.Persistency.Helpers
       {
         return (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(value);
       }
-      catch (Exception e) when (e is FormatException || e is ArgumentException || e.InnerException is FormatException
-        || e.InnerException is OverflowException)
+      catch (Exception e) when (e is FormatException || e is ArgumentException)
       {
         issues.Add(Issue(SeverityLevel.Error, IssueType.InvalidValue,
           $"{element.Name}: '{value}' is not a valid {typeof(T).Name} for attribute '{name}'.", null));
