@@ -47,6 +47,9 @@ namespace AbstractBindingApi.Example
         }
       }
       RunActions();
+      // The issues that the load actions raised stay with the provider until a call hands them out.
+      provider.LoadAdditionalInfoFromFile(out _, new XElement("None"), out List<IValidationIssue> held);
+      Issues.AddRange(held);
     }
 
     public IEnumerable<CommunicationObject> CommunicationObjects
@@ -87,8 +90,9 @@ namespace AbstractBindingApi.Example
     }
 
     /// <summary>
-    /// Removes the object under the path from the library and the path map, with what it holds,
-    /// and adds all of them to the removed objects.
+    /// Removes the object under the path from the library and the path map, with what it holds and
+    /// the bindings that connect a removed end point, adds all of them to the removed objects, and
+    /// takes the removed PDUs out of every signal's PDU mappings.
     /// </summary>
     public void Remove(string path, ICollection<IFBModelObject> removed)
     {
@@ -103,7 +107,13 @@ namespace AbstractBindingApi.Example
           Drop(co, removed);
           break;
         case FunctionalEndPoint fep:
-          ((CommunicationObject)fep.CommunicationObject).FEPs.Remove(fep);
+          var owner = (CommunicationObject)fep.CommunicationObject;
+          owner.FEPs.Remove(fep);
+          foreach (IBinding binding in owner.Bindings.AllBindings.Where(b => b.SourceFEP == fep || b.TargetFEP == fep).ToList())
+          {
+            owner.Bindings.AllBindings.RemoveElement(binding);
+            Drop(binding, removed);
+          }
           Drop(fep, removed);
           break;
         default:
@@ -111,6 +121,10 @@ namespace AbstractBindingApi.Example
           break;
       }
       Slots.RemoveAll(slot => slot.Owner is IFBModelObject owner && removed.Contains(owner));
+      foreach (Signal signal in CommunicationObjects.OfType<Signal>())
+      {
+        removed.OfType<IPDU>().ToList().ForEach(signal.PDUMappings.RemoveElement);
+      }
     }
 
     private void Drop(IFBModelObject removedObject, ICollection<IFBModelObject> removed)
