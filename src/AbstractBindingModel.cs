@@ -51,49 +51,44 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi
     bool NoAddress { get; set; }
   }
 
-  internal class AbstractBinding : IAbstractBinding
+  /// <summary>
+  /// What every object of the abstract-binding model holds as provider-specific info.
+  /// </summary>
+  internal abstract class ProviderSpecificInfo : IProviderSpecificInfo
   {
     public DefinitionProvider ProviderType { get; set; }
     public DefinitionProvider Creator { get; set; }
     public ILibraryPart Part { get; set; }
+  }
+
+  internal class AbstractBinding : ProviderSpecificInfo, IAbstractBinding
+  {
     public string Name { get; set; }
     public ulong Delay { get; set; }
     public bool UsePDUMapping { get; set; }
     public IBinding Binding { get; set; }
   }
 
-  internal class ABServerEventOrPduSubscription : IABServerEventOrPduSubscription
+  internal class ABServerEventOrPduSubscription : ProviderSpecificInfo, IABServerEventOrPduSubscription
   {
-    public DefinitionProvider ProviderType { get; set; }
-    public DefinitionProvider Creator { get; set; }
-    public ILibraryPart Part { get; set; }
     public bool IsActive { get; set; }
     public IEditableObjectList<IFunctionalEndPoint> StaticallySubscribedClients { get; } = AbstractBindingAPIModelFactory.CreateFunctionalEndPointList();
   }
 
-  internal class ABClientServerEventSubscription : IABClientServerEventSubscription
+  internal class ABClientServerEventSubscription : ProviderSpecificInfo, IABClientServerEventSubscription
   {
-    public DefinitionProvider ProviderType { get; set; }
-    public DefinitionProvider Creator { get; set; }
-    public ILibraryPart Part { get; set; }
     public bool IsActive { get; set; }
     public IEditableObjectList<ISignal> SubscribedEvents { get; } = AbstractBindingAPIModelFactory.CreateSignalList();
   }
 
-  internal class ABClientServerPDUSubscription : IABClientServerPDUSubscription
+  internal class ABClientServerPDUSubscription : ProviderSpecificInfo, IABClientServerPDUSubscription
   {
-    public DefinitionProvider ProviderType { get; set; }
-    public DefinitionProvider Creator { get; set; }
-    public ILibraryPart Part { get; set; }
     public bool IsActive { get; set; }
     public IEditableObjectList<IPDU> SubscribedPDUs { get; } = AbstractBindingAPIModelFactory.CreatePDUList();
   }
 
-  internal class ABFepProperties : IABFepProperties
+  internal class ABFepProperties : ProviderSpecificInfo, IABFepProperties
   {
-    public DefinitionProvider ProviderType { get; set; }
-    public DefinitionProvider Creator { get; set; }
-    public ILibraryPart Part { get; set; }
     public bool NoAddress { get; set; }
   }
 }
