@@ -147,7 +147,7 @@ namespace AbstractBindingApi.Tests
       var slower = host.Load<IAbstractBinding>("<AbstractBinding Name='Fast' Delay='20'/>");
       var renamed = host.Load<IAbstractBinding>("<AbstractBinding Name='Slow' Delay='10'/>");
       Assert.False(merger.CompareAdditionalInfoObjects(first, slower, true));
-      Assert.True(merger.CompareAdditionalInfoObjects(first, slower, false));
+      Assert.False(merger.CompareAdditionalInfoObjects(first, slower, false));
       Assert.False(merger.CompareAdditionalInfoObjects(first, renamed, false));
       Assert.False(merger.CompareAdditionalInfoObjects(first, AbstractBindingAPIModelFactory.CreateABFepProperties(), false));
       Assert.True(merger.CompareAdditionalInfoObjects(null, null, true));

@@ -70,9 +70,8 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
       {
         return false;
       }
-      // Delay is only part of a deep comparison, so two bindings that differ only in Delay match
-      // when deepCompare is false.
-      if (deepCompare && first.Delay != second.Delay)
+      // Delay is compared at both depths, like Name.
+      if (first.Delay != second.Delay)
       {
         return false;
       }
