@@ -50,20 +50,20 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             IEditableObjectList<IFunctionalEndPoint> staticallySubscribedClients = node.StaticallySubscribedClients;
             if (staticallySubscribedClients.Size > 0)
             {
-                uint num = 0u;
+                uint index = 0;
                 // The index advances only when the element is kept: RemoveElement shifts later
                 // elements down, so after a removal the same index holds the next element. Size is
                 // re-read each pass, e.g. removing the 2nd of 3 leaves index 1 pointing at the old
                 // 3rd.
-                while (num < staticallySubscribedClients.Size)
+                while (index < staticallySubscribedClients.Size)
                 {
-                    IFunctionalEndPoint element = staticallySubscribedClients.GetElement(num);
+                    IFunctionalEndPoint element = staticallySubscribedClients.GetElement(index);
                     if (data.removedObjects.Contains(element))
                     {
                         staticallySubscribedClients.RemoveElement(element);
                         continue;
                     }
-                    num++;
+                    index++;
                 }
             }
         }
@@ -74,16 +74,16 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             IEditableObjectList<ISignal> subscribedEvents = node.SubscribedEvents;
             if (subscribedEvents.Size > 0)
             {
-                uint num = 0u;
-                while (num < subscribedEvents.Size)
+                uint index = 0;
+                while (index < subscribedEvents.Size)
                 {
-                    ISignal element = subscribedEvents.GetElement(num);
+                    ISignal element = subscribedEvents.GetElement(index);
                     if (data.removedObjects.Contains(element))
                     {
                         subscribedEvents.RemoveElement(element);
                         continue;
                     }
-                    num++;
+                    index++;
                 }
             }
         }
@@ -94,16 +94,16 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             IEditableObjectList<IPDU> subscribedPDUs = node.SubscribedPDUs;
             if (subscribedPDUs.Size > 0)
             {
-                uint num = 0u;
-                while (num < subscribedPDUs.Size)
+                uint index = 0;
+                while (index < subscribedPDUs.Size)
                 {
-                    IPDU element = subscribedPDUs.GetElement(num);
+                    IPDU element = subscribedPDUs.GetElement(index);
                     if (data.removedObjects.Contains(element))
                     {
                         subscribedPDUs.RemoveElement(element);
                         continue;
                     }
-                    num++;
+                    index++;
                 }
             }
         }
