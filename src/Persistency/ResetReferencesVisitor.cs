@@ -33,8 +33,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
         /// The concrete binding reference is restored after the binding is processed.
         /// </remarks>
         public override void Visit(IAbstractBinding node)
-        {            
-            var binding = node.Binding;
+        {
         }
 
         public override void Visit(IABServerEventOrPduSubscription node)
@@ -42,14 +41,14 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             // Paths are captured now, and the actual objects are looked up again later when the
             // queued action runs.
             IEditableObjectList<IFunctionalEndPoint> clients = node.StaticallySubscribedClients;
-            List<string> StaticallySubscribedClientsPaths = new List<string>();
+            List<string> staticallySubscribedClientsPaths = new List<string>();
             for (uint i = 0; i < clients.Size; i++)
             {
                 IFunctionalEndPoint fep = clients.GetElement(i);
                 // Null entries are dropped and are not restored.
                 if (fep != null)
                 {
-                    StaticallySubscribedClientsPaths.Add(fep.Path);
+                    staticallySubscribedClientsPaths.Add(fep.Path);
                 }
             }
 
@@ -59,7 +58,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             data.Actions.Add(new Action(() =>
             {
                 node.StaticallySubscribedClients.Clear();
-                foreach (var path in StaticallySubscribedClientsPaths)
+                foreach (var path in staticallySubscribedClientsPaths)
                 {
                     var fep = data.ObjectsFromPath.Resolve<IFunctionalEndPoint>(path, node, "Property 'StaticallySubscribedClient'", data.Issues);
                     if (fep != null)
@@ -74,20 +73,20 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
         {
             // Same capture-then-restore-by-path pattern as for statically subscribed clients.
             IEditableObjectList<ISignal> events = node.SubscribedEvents;
-            List<string> SubscribedEventsPaths = new List<string>();
+            List<string> subscribedEventsPaths = new List<string>();
             for (uint i = 0; i < events.Size; i++)
             {
                 ISignal signal = events.GetElement(i);
                 if (signal != null)
                 {
-                    SubscribedEventsPaths.Add(signal.Path);
+                    subscribedEventsPaths.Add(signal.Path);
                 }
             }
 
             data.Actions.Add(new Action(() =>
             {
                 node.SubscribedEvents.Clear();
-                foreach (var path in SubscribedEventsPaths)
+                foreach (var path in subscribedEventsPaths)
                 {
                     var signal = data.ObjectsFromPath.Resolve<ISignal>(path, node, "Property 'SubscribedEvent'", data.Issues);
                     if (signal != null)
@@ -102,21 +101,21 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
         {
             // Same capture-then-restore-by-path pattern; unresolved PDU paths are left out after
             // the restore.
-            IEditableObjectList<IPDU> pDUs = node.SubscribedPDUs;
-            List<string> SubscribedPDUsPaths = new List<string>();
-            for (uint i = 0; i < pDUs.Size; i++)
+            IEditableObjectList<IPDU> pdus = node.SubscribedPDUs;
+            List<string> subscribedPDUsPaths = new List<string>();
+            for (uint i = 0; i < pdus.Size; i++)
             {
-                IPDU pdu = pDUs.GetElement(i);
+                IPDU pdu = pdus.GetElement(i);
                 if (pdu != null)
                 {
-                    SubscribedPDUsPaths.Add(pdu.Path);
+                    subscribedPDUsPaths.Add(pdu.Path);
                 }
             }
 
             data.Actions.Add(new Action(() =>
             {
                 node.SubscribedPDUs.Clear();
-                foreach (var path in SubscribedPDUsPaths)
+                foreach (var path in subscribedPDUsPaths)
                 {
                     var pdu = data.ObjectsFromPath.Resolve<IPDU>(path, node, "Property 'SubscribedPDU'", data.Issues);
                     if (pdu != null)
