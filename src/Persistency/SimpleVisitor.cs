@@ -136,7 +136,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
                         CheckBindings(fep);
                     }
                     if (abstractBinding == null)
-                        foreach (IFunctionalEndPoint fep2 in co.TargetFEPs)
+                        foreach (IFunctionalEndPoint targetFep in co.TargetFEPs)
                         {
                             // Once both flags are set the error is certain, so the inner scan
                             // stops early. The outer loop still runs so that CheckBindings reaches
@@ -149,10 +149,10 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
 
                             // Only active bindings between this exact pair count; an inactive one
                             // counts as missing.
-                            IBinding binding = co.Bindings.AllBindings.FirstOrDefault(b => (b.SourceFEP == fep) && (b.TargetFEP == fep2) && b.IsActive);
+                            IBinding binding = co.Bindings.AllBindings.FirstOrDefault(b => (b.SourceFEP == fep) && (b.TargetFEP == targetFep) && b.IsActive);
                             // A non-null binding that is not client/server sets neither flag.
                             if (binding != null
-                                && ((IBinding)binding).Type == BindingType.BT_CLIENT_SERVER)
+                                && binding.Type == BindingType.BT_CLIENT_SERVER)
                             {
                                 hasClientServerBindings = true;
                             }
@@ -194,16 +194,16 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
                                                             IAbstractBinding binding = AbstractBindingAPIModelFactory.CreateAbstractBinding();
                                                             binding.Delay = 0;
                                                             binding.Name = "Immediate";
-                                                            ((IProviderSpecificInfo)binding).ProviderType = DefinitionProvider.DefProvAbstractBindingApi;
-                                                            ((IProviderSpecificInfo)binding).Creator = DefinitionProvider.DefProvAbstractBindingApi;
-                                                            ((IProviderSpecificInfo)binding).Part = GetCOPart(co);
+                                                            binding.ProviderType = DefinitionProvider.DefProvAbstractBindingApi;
+                                                            binding.Creator = DefinitionProvider.DefProvAbstractBindingApi;
+                                                            binding.Part = GetCOPart(co);
 
                                                             IBinding coBinding = GeneralApiModelFactory.CreateBinding();
                                                             coBinding.IsActive = true;
                                                             // The abstract binding and the concrete binding
                                                             // point at each other, and both belong to the
                                                             // library part of the root namespace.
-                                                            coBinding.AdditionalInfo = (IProviderSpecificInfo)binding;
+                                                            coBinding.AdditionalInfo = binding;
                                                             binding.Binding = coBinding;
                                                             coBinding.Bindings = co.Bindings;
                                                             coBinding.CommunicationObject = co;
@@ -212,7 +212,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
                                                             coBinding.SourceFEP = null;
                                                             coBinding.TargetFEP = null;
                                                             coBinding.Type = BindingType.BT_CLIENT_SERVER;
-                                                            coBinding.Part = ((IProviderSpecificInfo)binding).Part;
+                                                            coBinding.Part = binding.Part;
 
                                                             // The binding is added to the collection last, after
                                                             // every property is set.
@@ -250,12 +250,12 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
 
         private void CheckBindings(IFunctionalEndPoint fep)
         {
-            // Despite the name, this is the opposite side: target endpoints for a source endpoint,
+            // The endpoints on the opposite side: target endpoints for a source endpoint,
             // and source endpoints for a target endpoint.
-            var relatedSourceEndpoints = fep.IsSourceFEP ? fep.CommunicationObject.TargetFEPs : fep.CommunicationObject.SourceFEPs;
+            var oppositeEndpoints = fep.IsSourceFEP ? fep.CommunicationObject.TargetFEPs : fep.CommunicationObject.SourceFEPs;
 
             bool hasAbstractBindings = false;
-            foreach (IFunctionalEndPoint otherEp in relatedSourceEndpoints)
+            foreach (IFunctionalEndPoint otherEp in oppositeEndpoints)
             {
                 // Arguments are put in source/target order whichever side fep is on. One
                 // abstract-bound pair is enough to report the endpoint.
