@@ -237,7 +237,6 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             // mActions. The lookup therefore happens when that action runs, not here, so the
             // referenced end point only has to be registered in mObjectsFromPath by then, not at
             // this point in the merge.
-            var laterActions = mActions;
             var mergedStaticallySubscribedClients = new List<string>();
             // The merged client references come back as path strings in
             // mergedStaticallySubscribedClients. merged.StaticallySubscribedClients is left
@@ -250,14 +249,14 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             {
                 // Each queued action handles a single merged path. Three merged paths queue three
                 // actions, and each action adds at most one element.
-                laterActions.Add(() => {
-                    var mergedStaticallySubscribedClients_ = mObjectsFromPath.Resolve<IFunctionalEndPoint>(mergedStaticallySubscribedClientsRef, merged, "Property 'StaticallySubscribedClient'", mValidationIssues);
+                mActions.Add(() => {
+                    var resolvedClient = mObjectsFromPath.Resolve<IFunctionalEndPoint>(mergedStaticallySubscribedClientsRef, merged, "Property 'StaticallySubscribedClient'", mValidationIssues);
                     // When the path cannot be resolved, Resolve is given mValidationIssues and a
                     // property label, and the reference is simply not added. A dangling path in
                     // the merge result therefore leaves a shorter list rather than a null entry.
-                    if (mergedStaticallySubscribedClients_ != null)
+                    if (resolvedClient != null)
                     {
-                        merged.StaticallySubscribedClients.AddElement((IFunctionalEndPoint)mergedStaticallySubscribedClients_);
+                        merged.StaticallySubscribedClients.AddElement(resolvedClient);
                     }
                 });
             }
@@ -304,20 +303,19 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             // Referenced clients are not shared with the source. Each one is looked up again by
             // its path when the queued action runs, so dest ends up pointing at whatever object is
             // registered under that path at that time.
-            var laterActions = mActions;
-            foreach (var aElement in source.StaticallySubscribedClients)
+            foreach (var sourceElement in source.StaticallySubscribedClients)
             {
                 // The path is read now, while source is at hand. The queued action only depends on
                 // this string and on dest, not on the source element.
-                var elementPath = aElement.Path;
-                laterActions.Add(() =>
+                var elementPath = sourceElement.Path;
+                mActions.Add(() =>
                 {
                     // An unresolved path is reported through mValidationIssues and the element is
                     // skipped. dest can therefore end up with fewer clients than source.
                     var element = mObjectsFromPath.Resolve<IFunctionalEndPoint>(elementPath, dest, "Property 'StaticallySubscribedClient'", mValidationIssues);
                     if (element != null)
                     {
-                        dest.StaticallySubscribedClients.AddElement((IFunctionalEndPoint)element);
+                        dest.StaticallySubscribedClients.AddElement(element);
                     }
                 });
             }
@@ -397,7 +395,6 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             // Subscribed events follow the same deferred scheme as the server's client list. The
             // merge produces paths, and actions on mActions resolve those paths to ISignal objects
             // afterwards.
-            var laterActions = mActions;
             var mergedSubscribedEvents = new List<string>();
             // merged.SubscribedEvents is not filled by this call. Only mergedSubscribedEvents
             // receives the merged paths.
@@ -405,13 +402,13 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             
             foreach (var mergedSubscribedEventsRef in mergedSubscribedEvents)
             {
-                laterActions.Add(() => {
+                mActions.Add(() => {
                     // An event path that does not resolve is reported through mValidationIssues
                     // under "Property 'SubscribedEvent'" and is left out of the list.
-                    var mergedSubscribedEvents_ = mObjectsFromPath.Resolve<ISignal>(mergedSubscribedEventsRef, merged, "Property 'SubscribedEvent'", mValidationIssues);
-                    if (mergedSubscribedEvents_ != null)
+                    var resolvedEvent = mObjectsFromPath.Resolve<ISignal>(mergedSubscribedEventsRef, merged, "Property 'SubscribedEvent'", mValidationIssues);
+                    if (resolvedEvent != null)
                     {
-                        merged.SubscribedEvents.AddElement((ISignal)mergedSubscribedEvents_);
+                        merged.SubscribedEvents.AddElement(resolvedEvent);
                     }
                 });
             }
@@ -455,20 +452,19 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             dest.IsActive = source.IsActive;
             // Subscribed events are re-resolved by path through queued actions and are not copied
             // as object references.
-            var laterActions = mActions;
-            foreach (var aElement in source.SubscribedEvents)
+            foreach (var sourceElement in source.SubscribedEvents)
             {
                 // The path is captured before queueing, so the later action depends on the string
                 // rather than on the source element.
-                var elementPath = aElement.Path;
-                laterActions.Add(() =>
+                var elementPath = sourceElement.Path;
+                mActions.Add(() =>
                 {
                     // An event whose path does not resolve is recorded as a validation issue and
                     // is left out of dest.
                     var element = mObjectsFromPath.Resolve<ISignal>(elementPath, dest, "Property 'SubscribedEvent'", mValidationIssues);
                     if (element != null)
                     {
-                        dest.SubscribedEvents.AddElement((ISignal)element);
+                        dest.SubscribedEvents.AddElement(element);
                     }
                 });
             }
@@ -547,7 +543,6 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
 
             // Subscribed PDUs are also merged as paths and are resolved to IPDU objects only when
             // the queued actions run.
-            var laterActions = mActions;
             var mergedSubscribedPDUs = new List<string>();
             // merged.SubscribedPDUs stays untouched here. The merged paths land in
             // mergedSubscribedPDUs.
@@ -555,14 +550,14 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             
             foreach (var mergedSubscribedPDUsRef in mergedSubscribedPDUs)
             {
-                laterActions.Add(() => {
+                mActions.Add(() => {
                     // A PDU path that cannot be resolved is recorded in mValidationIssues under
                     // "Property 'SubscribedPDU'" and skipped, so it is never added as a null
                     // entry.
-                    var mergedSubscribedPDUs_ = mObjectsFromPath.Resolve<IPDU>(mergedSubscribedPDUsRef, merged, "Property 'SubscribedPDU'", mValidationIssues);
-                    if (mergedSubscribedPDUs_ != null)
+                    var resolvedPDU = mObjectsFromPath.Resolve<IPDU>(mergedSubscribedPDUsRef, merged, "Property 'SubscribedPDU'", mValidationIssues);
+                    if (resolvedPDU != null)
                     {
-                        merged.SubscribedPDUs.AddElement((IPDU)mergedSubscribedPDUs_);
+                        merged.SubscribedPDUs.AddElement(resolvedPDU);
                     }
                 });
             }
@@ -606,20 +601,19 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
             dest.IsActive = source.IsActive;
             // Subscribed PDUs are re-resolved by path through queued actions and are not copied as
             // object references.
-            var laterActions = mActions;
-            foreach (var aElement in source.SubscribedPDUs)
+            foreach (var sourceElement in source.SubscribedPDUs)
             {
                 // The path is captured before queueing, so the later action depends on the string
                 // rather than on the source element.
-                var elementPath = aElement.Path;
-                laterActions.Add(() =>
+                var elementPath = sourceElement.Path;
+                mActions.Add(() =>
                 {
                     // A PDU whose path does not resolve is recorded as a validation issue and is
                     // left out of dest.
                     var element = mObjectsFromPath.Resolve<IPDU>(elementPath, dest, "Property 'SubscribedPDU'", mValidationIssues);
                     if (element != null)
                     {
-                        dest.SubscribedPDUs.AddElement((IPDU)element);
+                        dest.SubscribedPDUs.AddElement(element);
                     }
                 });
             }
