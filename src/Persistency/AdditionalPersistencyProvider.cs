@@ -94,40 +94,35 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
       XElement element, out List<IValidationIssue> issues)
     {
       node = null;
-      XElement element1 = element.Name == "AbstractBinding" ? element : null;
-      if (element1 != null)
+      if (element.Name == "AbstractBinding")
       {
-        IAbstractBinding node1 = AbstractBindingAPIModelFactory.CreateAbstractBinding();
-        Parse(node1, element1);
-        node = (IProviderSpecificInfo)node1;
+        IAbstractBinding abstractBinding = AbstractBindingAPIModelFactory.CreateAbstractBinding();
+        Parse(abstractBinding, element);
+        node = abstractBinding;
       }
-      XElement element2 = element.Name == "ABServerEventOrPduSubscription" ? element : null;
-      if (element2 != null)
+      if (element.Name == "ABServerEventOrPduSubscription")
       {
-        IABServerEventOrPduSubscription node2 = AbstractBindingAPIModelFactory.CreateABServerEventOrPduSubscription();
-        Parse(node2, element2);
-        node = (IProviderSpecificInfo)node2;
+        IABServerEventOrPduSubscription serverSubscription = AbstractBindingAPIModelFactory.CreateABServerEventOrPduSubscription();
+        Parse(serverSubscription, element);
+        node = serverSubscription;
       }
-      XElement element3 = element.Name == "ABClientServerEventSubscription" ? element : null;
-      if (element3 != null)
+      if (element.Name == "ABClientServerEventSubscription")
       {
-        IABClientServerEventSubscription node3 = AbstractBindingAPIModelFactory.CreateABClientServerEventSubscription();
-        Parse(node3, element3);
-        node = (IProviderSpecificInfo)node3;
+        IABClientServerEventSubscription eventSubscription = AbstractBindingAPIModelFactory.CreateABClientServerEventSubscription();
+        Parse(eventSubscription, element);
+        node = eventSubscription;
       }
-      XElement element4 = element.Name == "ABClientServerPDUSubscription" ? element : null;
-      if (element4 != null)
+      if (element.Name == "ABClientServerPDUSubscription")
       {
-        IABClientServerPDUSubscription node4 = AbstractBindingAPIModelFactory.CreateABClientServerPDUSubscription();
-        Parse(node4, element4);
-        node = (IProviderSpecificInfo)node4;
+        IABClientServerPDUSubscription pduSubscription = AbstractBindingAPIModelFactory.CreateABClientServerPDUSubscription();
+        Parse(pduSubscription, element);
+        node = pduSubscription;
       }
-      XElement element5 = element.Name == "ABFepProperties" ? element : null;
-      if (element5 != null)
+      if (element.Name == "ABFepProperties")
       {
-        IABFepProperties node5 = AbstractBindingAPIModelFactory.CreateABFepProperties();
-        Parse(node5, element5);
-        node = (IProviderSpecificInfo)node5;
+        IABFepProperties fepProperties = AbstractBindingAPIModelFactory.CreateABFepProperties();
+        Parse(fepProperties, element);
+        node = fepProperties;
       }
       // Copied before Clear, so the caller keeps the issues while the shared list starts empty for
       // the next element.
@@ -154,7 +149,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
       }
       // Registered only so the "Binding" key exists for Parse; it checks the node type and reads
       // nothing from the element.
-      System.Action<XElement, IFBModelObject> action_IAbstractBinding__Binding = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IAbstractBinding__Binding = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IAbstractBinding;
         if(node == null)
@@ -171,7 +166,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
         return;
       };
       loadPropertyActions["IAbstractBinding"]["Binding"] = action_IAbstractBinding__Binding;
-      System.Action<XElement, IFBModelObject> action_IAbstractBinding__Name = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IAbstractBinding__Name = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IAbstractBinding;
         if(node == null)
@@ -185,12 +180,11 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           });
           return;
         }
-        System.String nameValue = element1.ParseAttribute<System.String>("Name", null, issues);
-        node.Name = nameValue;
+        node.Name = element.ParseAttribute<System.String>("Name", null, issues);
         return;
       };
       loadPropertyActions["IAbstractBinding"]["Name"] = action_IAbstractBinding__Name;
-      System.Action<XElement, IFBModelObject> action_IAbstractBinding__Delay = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IAbstractBinding__Delay = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IAbstractBinding;
         if(node == null)
@@ -205,12 +199,11 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           return;
         }
         // Passed a null default, unlike IsActive and NoAddress which pass explicit defaults.
-        System.UInt64 delayValue = element1.ParseAttribute<System.UInt64>("Delay", null, issues);
-        node.Delay = delayValue;
+        node.Delay = element.ParseAttribute<System.UInt64>("Delay", null, issues);
         return;
       };
       loadPropertyActions["IAbstractBinding"]["Delay"] = action_IAbstractBinding__Delay;
-      System.Action<XElement, IFBModelObject> action_IAbstractBinding__UsePDUMapping = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IAbstractBinding__UsePDUMapping = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IAbstractBinding;
         if(node == null)
@@ -224,8 +217,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           });
           return;
         }
-        System.Boolean usePDUMappingValue = element1.ParseAttribute<System.Boolean>("UsePDUMapping", null, issues);
-        node.UsePDUMapping = usePDUMappingValue;
+        node.UsePDUMapping = element.ParseAttribute<System.Boolean>("UsePDUMapping", null, issues);
         return;
       };
       loadPropertyActions["IAbstractBinding"]["UsePDUMapping"] = action_IAbstractBinding__UsePDUMapping;
@@ -233,7 +225,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
       {
         loadPropertyActions["IABServerEventOrPduSubscription"] = new Dictionary<string, System.Action<XElement, IFBModelObject>>();
       }
-      System.Action<XElement, IFBModelObject> action_IABServerEventOrPduSubscription__IsActive = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IABServerEventOrPduSubscription__IsActive = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IABServerEventOrPduSubscription;
         if(node == null)
@@ -249,12 +241,11 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
         }
         // A missing IsActive attribute defaults to "true", so files without it load as active
         // subscriptions.
-        System.Boolean isActiveValue = element1.ParseAttribute<System.Boolean>("IsActive", "true", issues);
-        node.IsActive = isActiveValue;
+        node.IsActive = element.ParseAttribute<System.Boolean>("IsActive", "true", issues);
         return;
       };
       loadPropertyActions["IABServerEventOrPduSubscription"]["IsActive"] = action_IABServerEventOrPduSubscription__IsActive;
-      System.Action<XElement, IFBModelObject> action_IABServerEventOrPduSubscription__StaticallySubscribedClients = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IABServerEventOrPduSubscription__StaticallySubscribedClients = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IABServerEventOrPduSubscription;
         if(node == null)
@@ -268,10 +259,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           });
           return;
         }
-        // The action list is read when this delegate runs, so the list passed to the most recent
-        // InitializeForLoad receives the deferred work.
-        var actions1 = this.actions;
-        XElement propertyListParentElement = element1.Element("StaticallySubscribedClients");
+        XElement propertyListParentElement = element.Element("StaticallySubscribedClients");
         // Called before the null check, so the helper receives null when the list element is
         // absent; an absent list simply leaves the collection unchanged.
         issues.AddRange(propertyListParentElement.YieldIssuesForUnknownTags(node, "StaticallySubscribedClient"));
@@ -288,8 +276,9 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             bool staticallySubscribedClientPropertyAdded = false;
             // Resolution is deferred: the path may name an object not yet loaded, so the lookup
             // runs later from the shared action list, after all objects are registered in
-            // objectFromPath.
-            actions1.Add(delegate ()
+            // objectFromPath. The action list is read when this delegate runs, so the list passed
+            // to the most recent InitializeForLoad receives the deferred work.
+            this.actions.Add(delegate ()
             {
               var staticallySubscribedClient_PropertyObject = objectFromPath.Resolve<IFunctionalEndPoint>(staticallySubscribedClientPropertyPath, node, "Property 'StaticallySubscribedClient'", issues);
               // An unresolved path yields null here; Resolve is given the issue list and the node,
@@ -311,7 +300,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
       {
         loadPropertyActions["IABClientServerEventSubscription"] = new Dictionary<string, System.Action<XElement, IFBModelObject>>();
       }
-      System.Action<XElement, IFBModelObject> action_IABClientServerEventSubscription__IsActive = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IABClientServerEventSubscription__IsActive = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IABClientServerEventSubscription;
         if(node == null)
@@ -325,12 +314,11 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           });
           return;
         }
-        System.Boolean isActiveValue = element1.ParseAttribute<System.Boolean>("IsActive", "true", issues);
-        node.IsActive = isActiveValue;
+        node.IsActive = element.ParseAttribute<System.Boolean>("IsActive", "true", issues);
         return;
       };
       loadPropertyActions["IABClientServerEventSubscription"]["IsActive"] = action_IABClientServerEventSubscription__IsActive;
-      System.Action<XElement, IFBModelObject> action_IABClientServerEventSubscription__SubscribedEvents = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IABClientServerEventSubscription__SubscribedEvents = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IABClientServerEventSubscription;
         if(node == null)
@@ -344,8 +332,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           });
           return;
         }
-        var actions1 = this.actions;
-        XElement propertyListParentElement = element1.Element("SubscribedEvents");
+        XElement propertyListParentElement = element.Element("SubscribedEvents");
         issues.AddRange(propertyListParentElement.YieldIssuesForUnknownTags(node, "SubscribedEvent"));
         if(propertyListParentElement != null)
         {
@@ -359,7 +346,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             // Deferred like the client references: the signal path is resolved only after every
             // object has a path registered, and the captured flag keeps a repeated run from adding
             // it twice.
-            actions1.Add(delegate ()
+            this.actions.Add(delegate ()
             {
               var subscribedEvent_PropertyObject = objectFromPath.Resolve<ISignal>(subscribedEventPropertyPath, node, "Property 'SubscribedEvent'", issues);
               if(subscribedEvent_PropertyObject != null && !subscribedEventPropertyAdded)
@@ -378,7 +365,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
       {
         loadPropertyActions["IABClientServerPDUSubscription"] = new Dictionary<string, System.Action<XElement, IFBModelObject>>();
       }
-      System.Action<XElement, IFBModelObject> action_IABClientServerPDUSubscription__IsActive = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IABClientServerPDUSubscription__IsActive = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IABClientServerPDUSubscription;
         if(node == null)
@@ -392,12 +379,11 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           });
           return;
         }
-        System.Boolean isActiveValue = element1.ParseAttribute<System.Boolean>("IsActive", "true", issues);
-        node.IsActive = isActiveValue;
+        node.IsActive = element.ParseAttribute<System.Boolean>("IsActive", "true", issues);
         return;
       };
       loadPropertyActions["IABClientServerPDUSubscription"]["IsActive"] = action_IABClientServerPDUSubscription__IsActive;
-      System.Action<XElement, IFBModelObject> action_IABClientServerPDUSubscription__SubscribedPDUs = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IABClientServerPDUSubscription__SubscribedPDUs = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IABClientServerPDUSubscription;
         if(node == null)
@@ -411,8 +397,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           });
           return;
         }
-        var actions1 = this.actions;
-        XElement propertyListParentElement = element1.Element("SubscribedPDUs");
+        XElement propertyListParentElement = element.Element("SubscribedPDUs");
         issues.AddRange(propertyListParentElement.YieldIssuesForUnknownTags(node, "SubscribedPDU"));
         if(propertyListParentElement != null)
         {
@@ -425,7 +410,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
             bool subscribedPDUPropertyAdded = false;
             // Deferred resolution of the PDU path; the captured flag prevents a duplicate entry if
             // the action list is executed more than once.
-            actions1.Add(delegate ()
+            this.actions.Add(delegate ()
             {
               var subscribedPDU_PropertyObject = objectFromPath.Resolve<IPDU>(subscribedPDUPropertyPath, node, "Property 'SubscribedPDU'", issues);
               if(subscribedPDU_PropertyObject != null && !subscribedPDUPropertyAdded)
@@ -444,7 +429,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
       {
         loadPropertyActions["IABFepProperties"] = new Dictionary<string, System.Action<XElement, IFBModelObject>>();
       }
-      System.Action<XElement, IFBModelObject> action_IABFepProperties__NoAddress = delegate (XElement element1, IFBModelObject nodeObject)
+      System.Action<XElement, IFBModelObject> action_IABFepProperties__NoAddress = delegate (XElement element, IFBModelObject nodeObject)
       {
         var node = nodeObject as IABFepProperties;
         if(node == null)
@@ -459,8 +444,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
           return;
         }
         // A missing NoAddress attribute defaults to "false".
-        System.Boolean noAddressValue = element1.ParseAttribute<System.Boolean>("NoAddress", "false", issues);
-        node.NoAddress = noAddressValue;
+        node.NoAddress = element.ParseAttribute<System.Boolean>("NoAddress", "false", issues);
         return;
       };
       loadPropertyActions["IABFepProperties"]["NoAddress"] = action_IABFepProperties__NoAddress;
@@ -474,14 +458,10 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     {
       node.ProviderType = ProviderType;
       node.Part = this.part;
-      var action_IAbstractBinding__Binding = loadPropertyActions["IAbstractBinding"]["Binding"];
-      action_IAbstractBinding__Binding(element, node);
-      var action_IAbstractBinding__Name = loadPropertyActions["IAbstractBinding"]["Name"];
-      action_IAbstractBinding__Name(element, node);
-      var action_IAbstractBinding__Delay = loadPropertyActions["IAbstractBinding"]["Delay"];
-      action_IAbstractBinding__Delay(element, node);
-      var action_IAbstractBinding__UsePDUMapping = loadPropertyActions["IAbstractBinding"]["UsePDUMapping"];
-      action_IAbstractBinding__UsePDUMapping(element, node);
+      loadPropertyActions["IAbstractBinding"]["Binding"](element, node);
+      loadPropertyActions["IAbstractBinding"]["Name"](element, node);
+      loadPropertyActions["IAbstractBinding"]["Delay"](element, node);
+      loadPropertyActions["IAbstractBinding"]["UsePDUMapping"](element, node);
       // Any attribute outside this list, such as one from a newer format, is reported as an issue
       // rather than rejected.
       var attributeNamesToBeChecked = new string[] { "Name", "Delay", "UsePDUMapping", "Provider", "Creator" };
@@ -492,10 +472,8 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     {
       node.ProviderType = ProviderType;
       node.Part = this.part;
-      var action_IABServerEventOrPduSubscription__IsActive = loadPropertyActions["IABServerEventOrPduSubscription"]["IsActive"];
-      action_IABServerEventOrPduSubscription__IsActive(element, node);
-      var action_IABServerEventOrPduSubscription__StaticallySubscribedClients = loadPropertyActions["IABServerEventOrPduSubscription"]["StaticallySubscribedClients"];
-      action_IABServerEventOrPduSubscription__StaticallySubscribedClients(element, node);
+      loadPropertyActions["IABServerEventOrPduSubscription"]["IsActive"](element, node);
+      loadPropertyActions["IABServerEventOrPduSubscription"]["StaticallySubscribedClients"](element, node);
       var attributeNamesToBeChecked = new string[] { "IsActive", "Provider", "Creator" };
       issues.AddRange(element.YieldIssuesForUnknownAttributes(node, attributeNamesToBeChecked));
       // Child elements other than the subscription list are reported as unknown.
@@ -507,10 +485,8 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     {
       node.ProviderType = ProviderType;
       node.Part = this.part;
-      var action_IABClientServerEventSubscription__IsActive = loadPropertyActions["IABClientServerEventSubscription"]["IsActive"];
-      action_IABClientServerEventSubscription__IsActive(element, node);
-      var action_IABClientServerEventSubscription__SubscribedEvents = loadPropertyActions["IABClientServerEventSubscription"]["SubscribedEvents"];
-      action_IABClientServerEventSubscription__SubscribedEvents(element, node);
+      loadPropertyActions["IABClientServerEventSubscription"]["IsActive"](element, node);
+      loadPropertyActions["IABClientServerEventSubscription"]["SubscribedEvents"](element, node);
       var attributeNamesToBeChecked = new string[] { "IsActive", "Provider", "Creator" };
       issues.AddRange(element.YieldIssuesForUnknownAttributes(node, attributeNamesToBeChecked));
       var tagNamesToBeChecked = new string[] { "SubscribedEvents" };
@@ -521,10 +497,8 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     {
       node.ProviderType = ProviderType;
       node.Part = this.part;
-      var action_IABClientServerPDUSubscription__IsActive = loadPropertyActions["IABClientServerPDUSubscription"]["IsActive"];
-      action_IABClientServerPDUSubscription__IsActive(element, node);
-      var action_IABClientServerPDUSubscription__SubscribedPDUs = loadPropertyActions["IABClientServerPDUSubscription"]["SubscribedPDUs"];
-      action_IABClientServerPDUSubscription__SubscribedPDUs(element, node);
+      loadPropertyActions["IABClientServerPDUSubscription"]["IsActive"](element, node);
+      loadPropertyActions["IABClientServerPDUSubscription"]["SubscribedPDUs"](element, node);
       var attributeNamesToBeChecked = new string[] { "IsActive", "Provider", "Creator" };
       issues.AddRange(element.YieldIssuesForUnknownAttributes(node, attributeNamesToBeChecked));
       var tagNamesToBeChecked = new string[] { "SubscribedPDUs" };
@@ -535,8 +509,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     {
       node.ProviderType = ProviderType;
       node.Part = this.part;
-      var action_IABFepProperties__NoAddress = loadPropertyActions["IABFepProperties"]["NoAddress"];
-      action_IABFepProperties__NoAddress(element, node);
+      loadPropertyActions["IABFepProperties"]["NoAddress"](element, node);
       var attributeNamesToBeChecked = new string[] { "NoAddress", "Provider", "Creator" };
       issues.AddRange(element.YieldIssuesForUnknownAttributes(node, attributeNamesToBeChecked));
     }
@@ -546,14 +519,8 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     /// </summary>
     private void LoadFunctionBusObjectProperties(IFunctionBusObject node, XElement element)
     {
-      {
-        System.String nameValue = element.ParseAttribute<System.String>("Name", issues);
-        node.Name = nameValue;
-      }
-      {
-        System.String commentValue = element.ParseAttribute<System.String>("Comment", issues);
-        node.Comment = commentValue;
-      }
+      node.Name = element.ParseAttribute<System.String>("Name", issues);
+      node.Comment = element.ParseAttribute<System.String>("Comment", issues);
 
 
       node.Id = Vector.CANoe.FunctionBus.ApiImpl.IdGenerator.GetNextId();
@@ -626,14 +593,8 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
         if(nameValue != null && nameValue != "")
           xmlWriter.WriteAttributeString("Name", nameValue.ToInvariantString());
       }
-      {
-        System.UInt64 delayValue = node.Delay;
-        xmlWriter.WriteAttributeString("Delay", delayValue.ToInvariantString());
-      }
-      {
-        System.Boolean usePDUMappingValue = node.UsePDUMapping;
-        xmlWriter.WriteAttributeString("UsePDUMapping", usePDUMappingValue.ToInvariantString());
-      }
+      xmlWriter.WriteAttributeString("Delay", node.Delay.ToInvariantString());
+      xmlWriter.WriteAttributeString("UsePDUMapping", node.UsePDUMapping.ToInvariantString());
 
       // Provider and Creator must be written before any child element, since XmlWriter allows
       // attributes only directly after the start tag.
@@ -645,10 +606,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     public void Visit(IABServerEventOrPduSubscription node, XmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement("ABServerEventOrPduSubscription");
-      {
-        System.Boolean isActiveValue = node.IsActive;
-        xmlWriter.WriteAttributeString("IsActive", isActiveValue.ToInvariantString());
-      }
+      xmlWriter.WriteAttributeString("IsActive", node.IsActive.ToInvariantString());
 
       // Must come before the child list, since attributes cannot be written once child content has
       // started.
@@ -695,10 +653,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     public void Visit(IABClientServerEventSubscription node, XmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement("ABClientServerEventSubscription");
-      {
-        System.Boolean isActiveValue = node.IsActive;
-        xmlWriter.WriteAttributeString("IsActive", isActiveValue.ToInvariantString());
-      }
+      xmlWriter.WriteAttributeString("IsActive", node.IsActive.ToInvariantString());
 
       // Written before the SubscribedEvents child, because attributes must come first.
       Visit((IProviderSpecificInfo)node, xmlWriter);
@@ -740,10 +695,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     public void Visit(IABClientServerPDUSubscription node, XmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement("ABClientServerPDUSubscription");
-      {
-        System.Boolean isActiveValue = node.IsActive;
-        xmlWriter.WriteAttributeString("IsActive", isActiveValue.ToInvariantString());
-      }
+      xmlWriter.WriteAttributeString("IsActive", node.IsActive.ToInvariantString());
 
       // Written before the SubscribedPDUs child, because attributes must come first.
       Visit((IProviderSpecificInfo)node, xmlWriter);
@@ -785,10 +737,7 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Persistency
     public void Visit(IABFepProperties node, XmlWriter xmlWriter)
     {
       xmlWriter.WriteStartElement("ABFepProperties");
-      {
-        System.Boolean noAddressValue = node.NoAddress;
-        xmlWriter.WriteAttributeString("NoAddress", noAddressValue.ToInvariantString());
-      }
+      xmlWriter.WriteAttributeString("NoAddress", node.NoAddress.ToInvariantString());
 
       Visit((IProviderSpecificInfo)node, xmlWriter);
 
