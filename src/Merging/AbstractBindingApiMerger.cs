@@ -161,10 +161,10 @@ namespace Vector.CANoe.FunctionBus.AbstractBindingApi.Merging
     }
 
     /// <inheritdoc />
-    void IMerger.SetTargetPart(ILibraryPart b)
+    void IMerger.SetTargetPart(ILibraryPart part)
     {
       // The explicit interface member forwards to the base class method of the same name.
-      SetTargetPart(b);
+      SetTargetPart(part);
     }
 
     #endregion
